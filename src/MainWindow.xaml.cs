@@ -76,7 +76,7 @@ namespace Fastfood_display
             // Загрузка настроек
             int index = 0;
             if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "\\index_display.akv"))
-                index = Convert.ToInt32(ReadBD(AppDomain.CurrentDomain.BaseDirectory + "\\index_display.akv"));
+                int.TryParse(ReadBD(AppDomain.CurrentDomain.BaseDirectory + "\\index_display.akv"), out index);
             else
             {
                 WriteBD(AppDomain.CurrentDomain.BaseDirectory + "\\index_display.akv", "0");
@@ -85,10 +85,13 @@ namespace Fastfood_display
             }
 
             System.Windows.Forms.Screen[] screens = System.Windows.Forms.Screen.AllScreens;
+            // Нет такого экрана - показываем на первом
+            if (index < 0 || index >= screens.Length)
+                index = 0;
             Point location = new Point(screens[index].Bounds.Location.X, screens[index].Bounds.Location.Y);
             
             this.Left = location.X;
-            this.Top = 0;
+            this.Top = location.Y;
             this.Width = screens[index].Bounds.Width;
             this.Height = screens[index].Bounds.Height;
 
@@ -136,7 +139,9 @@ namespace Fastfood_display
                     string name = "";
                     byte status = 0;
 
-                    if (file.IndexOf(".txt") == -1 && file.IndexOf(".akv") != -1)
+                    // Файлы настроек - не заказы
+                    string file_name = System.IO.Path.GetFileName(file);
+                    if (file.IndexOf(".txt") == -1 && file.IndexOf(".akv") != -1 && file_name != "index_display.akv" && file_name != "obmen_folder.akv")
                     {
                         name = System.IO.Path.GetFileName(file).Replace(".akv", "");
                         status = 2;
@@ -193,6 +198,7 @@ namespace Fastfood_display
         public static void WriteBD(string put, string text)
         {
             bool fal = false;
+            int popytki = 0;
 
             do
             {
@@ -212,8 +218,8 @@ namespace Fastfood_display
                 }
                 catch (Exception)
                 {
-                    // Были ошибки, повторяем
-                    fal = true;
+                    // Были ошибки, повторяем, но не больше 10 попыток
+                    fal = ++popytki < 10;
                 }
             } while (fal);
         }
