@@ -14,7 +14,6 @@ namespace Fastfood_display
         string folder_obmen = "";
         private const int versia = 2;
         private const string server = "https://updates.example/programs/fastfood/";
-        private DateTime dt;
         public MainWindow()
         {
             InitializeComponent();
@@ -129,12 +128,8 @@ namespace Fastfood_display
                 var files = from f in Directory.GetFiles(folder_obmen) orderby Directory.GetCreationTime(f) select f;
                 
 
-                int i = 0;
-
                 foreach (var file in files)
                 {
-                    i++;
-
                     // Наименование блюда
                     string name = "";
                     byte status = 0;
@@ -188,7 +183,7 @@ namespace Fastfood_display
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 
             }
