@@ -106,12 +106,12 @@ namespace Fastfood_display
             // Создание таймера
             System.Windows.Threading.DispatcherTimer timer = new System.Windows.Threading.DispatcherTimer();
 
-            timer.Tick += new EventHandler(this.timer);
+            timer.Tick += new EventHandler(this.timer_Tick);
             timer.Interval = new TimeSpan(0, 0, 0, 1);
             timer.Start();
         }
 
-        void timer(object sender, EventArgs e)
+        void timer_Tick(object sender, EventArgs e)
         {
             // Обновление
             obnov();
