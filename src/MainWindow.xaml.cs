@@ -223,7 +223,7 @@ namespace Fastfood_display
         public static string ReadBD(string put)
         {
             bool fal = false;
-            string nameAll = "";
+            string text = "";
 
             if (File.Exists(put))
             {
@@ -235,7 +235,7 @@ namespace Fastfood_display
                         StreamReader sr = new StreamReader(new FileStream(put, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
 
                         // Считывание всего текста
-                        nameAll = sr.ReadToEnd();
+                        text = sr.ReadToEnd();
 
                         // Закрытие потока
                         sr.Close();
@@ -251,7 +251,7 @@ namespace Fastfood_display
             }
 
             // Возврат результата
-            return nameAll;
+            return text;
         }
     }
 }
