@@ -138,7 +138,7 @@ namespace Fastfood_display
                     string file_name = System.IO.Path.GetFileName(file);
                     if (file.IndexOf(".txt") == -1 && file.IndexOf(".akv") != -1 && file_name != "index_display.akv" && file_name != "obmen_folder.akv")
                     {
-                        name = System.IO.Path.GetFileName(file).Replace(".akv", "");
+                        name = file_name.Replace(".akv", "");
                         status = 2;
 
                         // Создание канвас
